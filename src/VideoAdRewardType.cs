@@ -1,0 +1,9 @@
+namespace Alritix.AOM
+{
+    /// <summary>
+    /// The rewards a video ad can give; named by FairyADCollectRewardHandler.
+    /// </summary>
+    public enum VideoAdRewardType
+    {
+    }
+}
