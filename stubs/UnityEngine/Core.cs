@@ -47,8 +47,9 @@ namespace UnityEngine
                 return;
             }
             obj.destroyed = true;
+            // Checked with "is", as the object already counts as null once destroyed.
             GameObject go = obj as GameObject;
-            if (go != null)
+            if (go is object)
             {
                 foreach (Component c in go.components)
                 {
@@ -63,7 +64,7 @@ namespace UnityEngine
                 GameObject.live.Remove(go);
             }
             Component comp = obj as Component;
-            if (comp != null)
+            if (comp is object)
             {
                 comp.gameObject.components.Remove(comp);
                 PlayerLoop.behaviours.Remove(comp as MonoBehaviour);
@@ -89,7 +90,7 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            return other is Object o ? this == o : other == null && destroyed;
+            return ReferenceEquals(this, other);
         }
 
         public override int GetHashCode()
