@@ -14,7 +14,7 @@ namespace Alritix.AOM
         {
             new ArtifactVG("AR001", 25, 1, 0.1, 0.1),
             new ArtifactVG("AR002", 10, 2, 0.15, 0.2),
-            new ArtifactVG("AR030", 1, 3, 0.05, 0.3)
+            new ArtifactVG("AR030", 1, 3, 0.05, 0.25)
         };
     }
 }

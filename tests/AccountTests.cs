@@ -13,8 +13,7 @@ namespace Alritix.AOM.Tests
 
         private static string OverlayMessage()
         {
-            GameObject overlay = GameObject.Find("CloudSavingOverlay");
-            return overlay == null ? null : overlay.GetComponent<CloudSavingOverlayController>().messageText.text;
+            return Find<CloudSavingOverlayController>("CloudSavingOverlay").messageText.text;
         }
 
         private ParseUser SignUpWithEmail()
@@ -173,11 +172,10 @@ namespace Alritix.AOM.Tests
         [Fact]
         public void ASessionEndedByAnotherLoginLogsOutAndMarksTheNextStartAsNew()
         {
-            SignUpWithEmail();
+            SignUp();
             GamePlayStatManager.Instance.Stat[StatType.PlayingDuration] = 300;
             GamePlayStatManager.Instance.Save();
-            // Another device signs in with the same email.
-            ParseCloud.CallFunctionAsync<string>("clearSessionToken", new Dictionary<string, object> { { "username", "mia@example.com" }, { "password", "secret" } }).Wait();
+            EndSessionFromAnotherDevice();
             bool ended = false;
             EventManager.OnParseUserSessionTokenInvalid += () => ended = true;
 

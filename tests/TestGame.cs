@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Alritix.AOM;
 using GooglePlayGames;
 using Parse;
@@ -58,9 +59,20 @@ namespace Alritix.AOM.Tests
             return ParseUser.CurrentUser;
         }
 
-        protected static T View<T>(GameObject view)
+        /// <summary>
+        /// Gives the signed-in user an email login, then signs in with it as another device would,
+        /// which ends this device's session on the server.
+        /// </summary>
+        protected void EndSessionFromAnotherDevice()
         {
-            return view.GetComponent<T>();
+            Resolve<IUserService>().LinkUserEmail("mia@example.com", "secret", (e) => Assert.Null(e));
+            ParseCloud.CallFunctionAsync<string>("clearSessionToken", new Dictionary<string, object> { { "username", "mia@example.com" }, { "password", "secret" } }).Wait();
+        }
+
+        protected static T Find<T>(string viewName)
+        {
+            GameObject view = GameObject.Find(viewName);
+            return view == null ? default(T) : view.GetComponent<T>();
         }
 
         public void Dispose()
