@@ -24,18 +24,18 @@ namespace Alritix.AOM
 
         public void InitAssetBundle()
         {
-            StartCoroutine(DownloadBundle());
+            StartCoroutine(DownloadBundle(bundleURL));
         }
 
-        private IEnumerator DownloadBundle()
+        private IEnumerator DownloadBundle(string url)
         {
-            WWW www = new WWW(bundleURL);
+            WWW www = new WWW(url);
             yield return www;
 
             bool success = www.error == null && www.bytes.Length > 0;
             if (success)
             {
-                File.WriteAllBytes(Path.Combine(Application.persistentDataPath, Path.GetFileName(bundleURL)), www.bytes);
+                File.WriteAllBytes(Path.Combine(Application.persistentDataPath, Path.GetFileName(url)), www.bytes);
             }
             else
             {
