@@ -10,7 +10,7 @@ using Soomla;
 
 namespace Alritix.AOM
 {
-	public class InAppPurchaseManager : IInitializable
+	public class InAppPurchaseManager : IInitializable, IDisposable
     {
 		private UIViewLoader _uiViewLoader;
 		private ArtifactCore _artifactCore;

@@ -170,5 +170,29 @@ namespace Alritix.AOM.Tests
             Assert.Equal(0, new ParseQuery<FriendRelation>().CountAsync().Result);
             Assert.Single(menu.Cells);
         }
+
+        [Fact]
+        public void AChallengeToSeveralFriendsReachesEachAndCanBeRemoved()
+        {
+            ParseUser bea = Player("Bea");
+            ParseUser cat = Player("Cat");
+            Player("Ann");
+            bool sent = false;
+
+            Duels.InitMultipleChallenge(new List<ParseUser> { bea, cat }, () => { });
+            Duels.ChallengeMultipleFriends(Duels.SelectedFriendUsers, 50, () => sent = true, (e) => Assert.Fail(e));
+
+            Assert.True(sent && Duels.ChallengeCompleted);
+            BattleLog toCat = null;
+            Duels.FindLatestSentByFriendUser(cat, (log) => toCat = log, (e) => Assert.Fail(e));
+            Assert.Equal(new object[] { cat.ObjectId, 50 }, new object[] { toCat.Receiver.ObjectId, toCat.SenderScore });
+            Duels.ResetSelectedData();
+            Assert.Null(Duels.SelectedFriendUsers);
+            SignInAs("Bea");
+            Duels.FindAllReceivedChallenge((list) => { }, (e) => Assert.Fail(e));
+            Assert.Equal(1, Duels.ReceivedChallengeCount);
+            Duels.Remove(Duels.ReceivedChallengeList[0], () => { }, (e) => Assert.Fail(e));
+            Assert.Equal(1, new ParseQuery<BattleLog>().CountAsync().Result);
+        }
     }
 }

@@ -75,10 +75,13 @@ namespace Alritix.AOM.Tests
             return view == null ? default(T) : view.GetComponent<T>();
         }
 
+        /// <summary>What the scene does when it ends: the services stop listening.</summary>
         public void Dispose()
         {
-            Resolve<InitManager>().Dispose();
-            Resolve<InAppPurchaseManager>().Dispose();
+            foreach (IDisposable disposable in Container.ResolveAll<IDisposable>())
+            {
+                disposable.Dispose();
+            }
         }
     }
 }
