@@ -28,16 +28,6 @@ namespace Alritix.AOM
         public static readonly GameItemVG[] GAME_ITEMS = Enumerable.Range(1, 6).Select(i => "key_00" + i)
             .Select(id => new GameItemVG(id + "_name", id + "_desc", id, new PurchaseWithMarket(id, 2.99))).ToArray();
 
-        public VirtualCurrency[] GetCurrencies()
-        {
-            return new[] { DIAMOND_CURRENCY, RELIC_CURRENCY };
-        }
-
-        public VirtualGood[] GetGoods()
-        {
-            return GAME_ITEMS.Cast<VirtualGood>().Concat(ArtifactAssets.Artifacts).ToArray();
-        }
-
         public VirtualCurrencyPack[] GetCurrencyPacks()
         {
             return CURRENCY_PACKS;

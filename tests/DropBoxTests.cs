@@ -25,7 +25,7 @@ namespace Alritix.AOM.Tests
 
         private static int GiftsOnServer()
         {
-            return new ParseQuery<DropBoxItem>().CountAsync().Result;
+            return new ParseQuery<DropBoxItem>().FindAsync().Result.Count();
         }
 
         [Fact]

@@ -149,7 +149,7 @@ namespace Alritix.AOM.Tests
             Friends.AddFriend(cat.ObjectId, (r) => { }, errors.Add);
 
             Assert.Equal(new[] { FriendService.ERROR_USER_NOT_FOUND, FriendService.ERROR_ALREADY_FRIEND, FriendService.ERROR_FRIEND_LIMIT }, errors);
-            Assert.Equal(1, new ParseQuery<FriendRelation>().CountAsync().Result);
+            Assert.Equal(1, new ParseQuery<FriendRelation>().FindAsync().Result.Count());
         }
 
         [Fact]
@@ -167,7 +167,7 @@ namespace Alritix.AOM.Tests
             Assert.Equal("Remove Bea from your friends?", menu.removeFriendText.text);
             menu.ConfirmRemoveFriend();
 
-            Assert.Equal(0, new ParseQuery<FriendRelation>().CountAsync().Result);
+            Assert.Equal(0, new ParseQuery<FriendRelation>().FindAsync().Result.Count());
             Assert.Single(menu.Cells);
         }
 
@@ -192,7 +192,7 @@ namespace Alritix.AOM.Tests
             Duels.FindAllReceivedChallenge((list) => { }, (e) => Assert.Fail(e));
             Assert.Equal(1, Duels.ReceivedChallengeCount);
             Duels.Remove(Duels.ReceivedChallengeList[0], () => { }, (e) => Assert.Fail(e));
-            Assert.Equal(1, new ParseQuery<BattleLog>().CountAsync().Result);
+            Assert.Equal(1, new ParseQuery<BattleLog>().FindAsync().Result.Count());
         }
     }
 }

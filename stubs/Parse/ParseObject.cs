@@ -289,11 +289,6 @@ namespace Parse
             return WhereEqualTo("objectId", objectId).FirstAsync();
         }
 
-        public Task<int> CountAsync()
-        {
-            return ParseServer.Run(() => Find().Count());
-        }
-
         private ParseQuery<T> Where(Func<ParseServer.Row, bool> filter)
         {
             return new ParseQuery<T>(_className, _filters.Append(filter).ToList(), _orderKey, _descending);

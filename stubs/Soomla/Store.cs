@@ -35,8 +35,6 @@ namespace Soomla.Store
 {
     public interface IStoreAssets
     {
-        VirtualCurrency[] GetCurrencies();
-        VirtualGood[] GetGoods();
         VirtualCurrencyPack[] GetCurrencyPacks();
     }
 
@@ -61,11 +59,6 @@ namespace Soomla.Store
         public int Give(int amount)
         {
             return ResetBalance(GetBalance() + amount);
-        }
-
-        public int Take(int amount)
-        {
-            return ResetBalance(GetBalance() - amount);
         }
 
         public int ResetBalance(int balance)
@@ -141,8 +134,6 @@ namespace Soomla.Store
 
     public static class StoreInfo
     {
-        public static List<VirtualCurrency> Currencies = new List<VirtualCurrency>();
-        public static List<VirtualGood> Goods = new List<VirtualGood>();
         public static List<VirtualCurrencyPack> CurrencyPacks = new List<VirtualCurrencyPack>();
     }
 
@@ -156,8 +147,6 @@ namespace Soomla.Store
     {
         public static void Initialize(IStoreAssets storeAssets)
         {
-            StoreInfo.Currencies = storeAssets.GetCurrencies().ToList();
-            StoreInfo.Goods = storeAssets.GetGoods().ToList();
             StoreInfo.CurrencyPacks = storeAssets.GetCurrencyPacks().ToList();
             StoreEvents.OnSoomlaStoreInitialized();
         }

@@ -106,10 +106,6 @@ namespace UnityEngine
         internal string[] prefabLines;
         private bool _active = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, true)
         {
         }

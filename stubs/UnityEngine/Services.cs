@@ -110,9 +110,9 @@ namespace UnityEngine
                 }
                 else if (url.StartsWith("http://") || url.StartsWith("https://"))
                 {
-                    PlayerLoop.pendingDownloads++;
+                    System.Threading.Interlocked.Increment(ref PlayerLoop.pendingDownloads);
                     _download = _http.GetByteArrayAsync(url);
-                    _download.ContinueWith(t => PlayerLoop.pendingDownloads--);
+                    _download.ContinueWith(t => System.Threading.Interlocked.Decrement(ref PlayerLoop.pendingDownloads));
                 }
                 else
                 {
