@@ -13,7 +13,7 @@ namespace Alritix.AOM
     /// </summary>
     public class PromotionalOfferViewController : MonoBehaviour
     {
-        public static readonly Dictionary<string, string[]> PackItems = new Dictionary<string, string[]>
+        private static readonly Dictionary<string, string[]> PackItems = new Dictionary<string, string[]>
         {
             { "promotional_goldpack", new[] { "promotional_goldpack_diamond", "no_ads", "AR030" } },
             { "promotional_silverpack", new[] { "promotional_silverpack_diamond", "no_ads" } },

@@ -1,5 +1,6 @@
 using System;
 using GooglePlayGames;
+using Parse;
 using UnityEngine;
 using Zenject;
 
@@ -61,8 +62,17 @@ namespace Alritix.AOM
             _userService.SignUp(null, null, (ServiceException e, IUser user) => Finish(e, onComplete, onFailed));
         }
 
+        /// <summary>
+        /// A user signed in on this device (such as the one made at the first start) is signed out
+        /// first, as the log-in only runs with nobody signed in.
+        /// </summary>
         public void ParseSignIn(string id, string password, Action onComplete, Action onFailed)
         {
+            if (ParseUser.CurrentUser != null)
+            {
+                _userService.Logout((ServiceException e) => ParseSignIn(id, password, onComplete, onFailed));
+                return;
+            }
             _userService.LoginWithUserEmail(id, password, (ServiceException e) => Finish(e, onComplete, onFailed));
         }
 

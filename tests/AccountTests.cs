@@ -47,8 +47,9 @@ namespace Alritix.AOM.Tests
         {
             ParseUser user = SignUpWithEmail();
             Assert.True(Users.IsLinkedEmail());
+            // A fresh install has signed up a user of its own.
             Users.Logout((e) => { });
-            Assert.Null(ParseUser.CurrentUser);
+            SignUp();
             bool? signedIn = null;
             EventManager.OnParseSignIn += (success) => signedIn = success;
 

@@ -29,8 +29,12 @@ namespace Alritix.AOM.Tests
             ParseUser user = SignUp();
             bool refreshed = false;
             EventManager.OnTableRefresh += () => refreshed = true;
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.IO.TextWriter console = System.Console.Out;
+            System.Console.SetOut(log);
 
             Paid("diamonds_1200");
+            System.Console.SetOut(console);
 
             UserSummary summary = new ParseQuery<UserSummary>().WhereEqualTo("user", user).FirstAsync().Result;
             Assert.Equal(1300, summary.Gem);
@@ -38,6 +42,7 @@ namespace Alritix.AOM.Tests
             Assert.Equal(1, ArtifactAssets.Artifacts.First((a) => a.ItemId == "AR030").GetBalance());
             Assert.True(AdMobManager.Instance.ShouldNoADs);
             Assert.True(refreshed);
+            Assert.Contains("Analytics transaction: diamonds_1200 4.99 USD", log.ToString());
         }
 
         [Fact]
