@@ -181,7 +181,7 @@ namespace UnityEngine
         }
 
         // A prefab file names one component type a line; "field=N" gives an array field of the
-        // component above it N elements, "field=Type" puts that component on the field's child.
+        // component above it N elements.
         internal void Build(string[] lines)
         {
             Type type = null;
@@ -220,25 +220,24 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                 {
-                    string hint;
-                    hints.TryGetValue(f.Name, out hint);
                     if (f.GetValue(c) != null)
                     {
                         continue;
                     }
                     if (f.FieldType.IsArray && IsWired(f.FieldType.GetElementType()))
                     {
-                        int n = hint == null ? 0 : int.Parse(hint);
+                        string length;
+                        int n = hints.TryGetValue(f.Name, out length) ? int.Parse(length) : 0;
                         Array arr = Array.CreateInstance(f.FieldType.GetElementType(), n);
                         for (int i = 0; i < n; i++)
                         {
-                            arr.SetValue(Child(f.Name + i, f.FieldType.GetElementType(), null), i);
+                            arr.SetValue(Child(f.Name + i, f.FieldType.GetElementType()), i);
                         }
                         f.SetValue(c, arr);
                     }
                     else if (IsWired(f.FieldType))
                     {
-                        f.SetValue(c, Child(f.Name, f.FieldType, hint));
+                        f.SetValue(c, Child(f.Name, f.FieldType));
                     }
                 }
             }
@@ -249,19 +248,15 @@ namespace UnityEngine
             return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && t.Assembly == typeof(Object).Assembly);
         }
 
-        private object Child(string childName, Type type, string hint)
+        private object Child(string childName, Type type)
         {
             GameObject child = new GameObject(childName);
             child.transform.SetParent(transform);
-            if (hint != null)
-            {
-                child.AddComponent(FindType(hint));
-            }
             if (type == typeof(GameObject))
             {
                 return child;
             }
-            return type == typeof(Transform) ? child.transform : child.components.FirstOrDefault(type.IsInstanceOfType) ?? child.AddComponent(type);
+            return type == typeof(Transform) ? child.transform : child.AddComponent(type);
         }
     }
 
