@@ -182,12 +182,7 @@ namespace Alritix.AOM.Tests
         [Fact]
         public void AnArtifactCellShowsItsStarsAndOpensItsDetail()
         {
-            MoetifactAndMoeSpiritTableCell cell = new GameObject("Cell").AddComponent<MoetifactAndMoeSpiritTableCell>();
-            Container.InjectGameObject(cell.gameObject);
-            foreach (GameObject star in new[] { cell.rareLevelStar1, cell.rareLevelStar2, cell.rareLevelStar3 })
-            {
-                star.AddComponent<Image>();
-            }
+            MoetifactAndMoeSpiritTableCell cell = Container.InstantiatePrefab(Resources.Load("UI/Prefab/Cell/MoetifactAndMoeSpiritTableCell")).GetComponent<MoetifactAndMoeSpiritTableCell>();
             cell.item = ArtifactAssets.Artifacts.Find((a) => a.ItemId == "AR002");
 
             cell.InitItem();
@@ -196,9 +191,18 @@ namespace Alritix.AOM.Tests
             Assert.Equal(new[] { -40f, 40f }, new[] { cell.rareLevelStar1.transform.localPosition.x, cell.rareLevelStar2.transform.localPosition.x });
             Assert.Equal(0.5f, cell.rareLevelStar1.GetComponent<Image>().color.r);
 
+            cell.item = ArtifactAssets.MoeSpirit022;
+            cell.item.Give(1);
+            cell.InitItem();
+            Assert.Equal("LV.1", cell.levelText.text);
+            Assert.Equal(new[] { 1f, 1f, 1f }, new[] { cell.rareLevelStar1.GetComponent<Image>().color.r, cell.rareLevelStar2.GetComponent<Image>().color.r, cell.rareLevelStar3.GetComponent<Image>().color.r });
+            Assert.False(cell.rareStarBorder.enabled);
+
+            cell.item = ArtifactAssets.Artifacts.Find((a) => a.ItemId == "AR002");
             cell.item.Give(3);
             cell.isMoetifact = true;
             cell.InitItem();
+            Assert.True(cell.levelGroup.activeSelf);
             Assert.Equal("LV.3", cell.levelText.text);
             Assert.Equal(1f, cell.rareLevelStar2.GetComponent<Image>().color.r);
             Assert.True(cell.rareStarBorder.enabled);

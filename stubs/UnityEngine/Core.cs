@@ -181,7 +181,7 @@ namespace UnityEngine
         }
 
         // A prefab file names one component type a line; "field=N" gives an array field of the
-        // component above it N elements.
+        // component above it N elements, "field=Type" puts that component on the field's child.
         internal void Build(string[] lines)
         {
             Type type = null;
@@ -231,13 +231,15 @@ namespace UnityEngine
                         Array arr = Array.CreateInstance(f.FieldType.GetElementType(), n);
                         for (int i = 0; i < n; i++)
                         {
-                            arr.SetValue(Child(f.Name + i, f.FieldType.GetElementType()), i);
+                            arr.SetValue(Child(f.Name + i, f.FieldType.GetElementType(), null), i);
                         }
                         f.SetValue(c, arr);
                     }
                     else if (IsWired(f.FieldType))
                     {
-                        f.SetValue(c, Child(f.Name, f.FieldType));
+                        string hint;
+                        hints.TryGetValue(f.Name, out hint);
+                        f.SetValue(c, Child(f.Name, f.FieldType, hint));
                     }
                 }
             }
@@ -248,10 +250,14 @@ namespace UnityEngine
             return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && t.Assembly == typeof(Object).Assembly);
         }
 
-        private object Child(string childName, Type type)
+        private object Child(string childName, Type type, string hint)
         {
             GameObject child = new GameObject(childName);
             child.transform.SetParent(transform);
+            if (hint != null)
+            {
+                child.AddComponent(FindType(hint));
+            }
             if (type == typeof(GameObject))
             {
                 return child;
