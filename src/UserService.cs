@@ -337,7 +337,8 @@ namespace Alritix.AOM
                             HandleParseError(e);
                             Debug.LogErrorFormat("Get session token fail - {0}. Error Code: {1}", ex.Message, ex.Code);
 
-                            ServerResponse s = JsonUtility.FromJson<ServerResponse>(ex.Message);
+                            // Only cloud code answers with the server's JSON.
+                            ServerResponse s = ex.Code == ParseException.ErrorCode.ScriptFailed ? JsonUtility.FromJson<ServerResponse>(ex.Message) : new ServerResponse();
                             if (s.code == ServiceException.ErrorCode.UserNotFound)
                             {
                                 Debug.Log("user not found with auth code, signup new one instead");
@@ -357,6 +358,10 @@ namespace Alritix.AOM
                                         });
                                     }
                                 });
+                            }
+                            else
+                            {
+                                callback.Invoke(e);
                             }
                         }
                     }

@@ -78,21 +78,23 @@ namespace Alritix.AOM.Tests
         }
 
         [Fact]
-        public void GoogleSignInLogsInTheUserLinkedToTheAccount()
+        public void GoogleSignInAfterTheSessionEndedElsewhereFailsThenLogsInTheLinkedUser()
         {
-            ParseUser user = SignUp();
+            ParseUser user = SignUpWithEmail();
             PlayGamesPlatform.DeviceAccount = new GoogleAccount { Id = "g-1", Email = "mia@gmail.com" };
             PlayGamesPlatform.Instance.Authenticate((ok) => { });
             Users.LinkGoogleAccount(PlayGamesPlatform.Instance.GetServerAuthCode(), (e) => Assert.Null(e));
-            Users.Logout((e) => { });
-            bool? google = null, parse = null;
-            EventManager.OnGoogleSignIn += (success) => google = success;
-            EventManager.OnParseSignIn += (success) => parse = success;
+            EndSessionFromAnotherDevice();
+            List<string> events = new List<string>();
+            EventManager.OnGoogleSignIn += (success) => events.Add("google " + success);
+            EventManager.OnParseSignIn += (success) => events.Add("parse " + success);
 
             Resolve<InitManager>().GoogleSignIn();
+            Assert.Equal(new[] { "google True", "parse False" }, events);
+            Assert.Null(GameObject.Find("CloudSavingOverlay"));
 
-            Assert.True(google);
-            Assert.True(parse);
+            Resolve<InitManager>().GoogleSignIn();
+            Assert.Equal(new[] { "google True", "parse False", "google True", "parse True" }, events);
             Assert.Equal(user.ObjectId, ParseUser.CurrentUser.ObjectId);
         }
 

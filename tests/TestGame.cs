@@ -60,12 +60,15 @@ namespace Alritix.AOM.Tests
         }
 
         /// <summary>
-        /// Gives the signed-in user an email login, then signs in with it as another device would,
-        /// which ends this device's session on the server.
+        /// Gives the signed-in user an email login unless it has one, then signs in with it as
+        /// another device would, which ends this device's session on the server.
         /// </summary>
         protected void EndSessionFromAnotherDevice()
         {
-            Resolve<IUserService>().LinkUserEmail("mia@example.com", "secret", (e) => Assert.Null(e));
+            if (!Resolve<IUserService>().IsLinkedEmail())
+            {
+                Resolve<IUserService>().LinkUserEmail("mia@example.com", "secret", (e) => Assert.Null(e));
+            }
             ParseCloud.CallFunctionAsync<string>("clearSessionToken", new Dictionary<string, object> { { "username", "mia@example.com" }, { "password", "secret" } }).Wait();
         }
 
