@@ -87,6 +87,9 @@ namespace Alritix.AOM
                 StatField(type).SetValue(data, GamePlayStatManager.Instance.Stat[type]);
             }
             data.noAdmob = AdMobManager.Instance.ShouldNoADs;
+            data.goldPackPurchased = PlayerPrefs.GetInt("promotional_goldpack_PURCHASED", 0) != 0;
+            data.silverPackPurchased = PlayerPrefs.GetInt("promotional_silverpack_PURCHASED", 0) != 0;
+            data.bronzePackPurchased = PlayerPrefs.GetInt("promotional_bronzepack_PURCHASED", 0) != 0;
             foreach (Gallery gallery in GalleryCore.Girls)
             {
                 data.girlStatusList.Add(gallery.Status);
@@ -108,6 +111,9 @@ namespace Alritix.AOM
             }
             GamePlayStatManager.Instance.Save();
             AdMobManager.Instance.ShouldNoADs = data.noAdmob;
+            PlayerPrefs.SetInt("promotional_goldpack_PURCHASED", data.goldPackPurchased ? 1 : 0);
+            PlayerPrefs.SetInt("promotional_silverpack_PURCHASED", data.silverPackPurchased ? 1 : 0);
+            PlayerPrefs.SetInt("promotional_bronzepack_PURCHASED", data.bronzePackPurchased ? 1 : 0);
             for (int i = 0; i < GalleryCore.Girls.Count && i < data.girlStatusList.Count; i++)
             {
                 GalleryCore.Girls[i].RestoreGirlsStatus(data.girlStatusList[i], data.girlExpList[i], data.girlReachedBreakLevelList[i]);

@@ -106,6 +106,7 @@ namespace Alritix.AOM
 		public void ResetProgress()
 		{
 			PlayerPrefs.DeleteAll ();
+			GamePlayStatManager.Instance.Load ();
 
 			foreach (Gallery gallery in GalleryCore.Girls) {
 				gallery.RestoreGirlsStatus (0, 0, 1);

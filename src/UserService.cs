@@ -913,6 +913,8 @@ namespace Alritix.AOM
                                 Debug.LogErrorFormat("Load data fail - {0}. Error Code: {1}", ex.Message, ex.Code);
                             }
                         }
+
+                        callback.Invoke(e);
                     }
                     else if (t.IsCompleted)
                     {

@@ -41,18 +41,28 @@ namespace Alritix.AOM.Tests
             Assert.Equal(new[] { girlStatus, girlStatus * 10, girlStatus + 1 }, new[] { girl.Status, girl.Exp, girl.ReachedBreakLevel });
         }
 
-        [Fact]
-        public void ProgressSavedToParseLoadsBackOverChangedLocalProgress()
+        private static SaveData StoredSaveData()
         {
+            ParseObject gameData = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).FirstAsync().Result;
+            return JsonUtility.FromJson<SaveData>(gameData.Get<string>("data"));
+        }
+
+        [Fact]
+        public void ProgressSavedToParseLoadsBackAfterAReset()
+        {
+            StartGame();
             SignUp();
             _syncs.Clear();
             SetLocalProgress("Mia", 1.5e15, 300, 20, 600, true, 2);
+            PlayerPrefs.SetInt("promotional_silverpack_PURCHASED", 1);
             Resolve<InitManager>().SaveLocalProgressToParse(true);
-            SetLocalProgress("Other", 1, 0, 0, 0, false, 0);
+            Resolve<InitManager>().ResetProgress();
 
             Resolve<InitManager>().LoadProgressFromParse();
 
             AssertLocalProgress("Mia", 1.5e15, 300, 20, 600, true, 2);
+            EventManager.PromotionalPackOfferTime(true, 100);
+            Assert.Null(GameObject.Find("PromotionalOfferView"));
             Assert.Equal(new[] { "save True", "load True" }, _syncs);
             IUserService users = Resolve<IUserService>();
             ParseObject gameData = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).FirstAsync().Result;
@@ -69,15 +79,17 @@ namespace Alritix.AOM.Tests
         }
 
         [Fact]
-        public void LoadingFromParseWithoutASaveFails()
+        public void LoadingWithoutASaveAndSavingAfterTheSessionEndedFail()
         {
             SignUp();
             ParseObject.GetQuery("GameData").FirstAsync().Result.DeleteAsync().Wait();
             _syncs.Clear();
 
             Resolve<InitManager>().LoadProgressFromParse();
+            EndSessionFromAnotherDevice();
+            Resolve<InitManager>().SaveLocalProgressToParse(true);
 
-            Assert.Equal(new[] { "load False" }, _syncs);
+            Assert.Equal(new[] { "load False", "save False" }, _syncs);
         }
 
         [Fact]
@@ -118,9 +130,14 @@ namespace Alritix.AOM.Tests
         }
 
         [Fact]
-        public void ResetProgressClearsPrefsGalleryAndBalances()
+        public void ResetProgressClearsPrefsStatsGalleryAndBalances()
         {
+            StartGame();
+            SignUp();
             SetLocalProgress("Mia", 99, 5, 6, 70, true, 2);
+            GamePlayStatManager.Instance.Stat[StatType.Prestige] = 3;
+            Resolve<InitManager>().SaveLocalProgressToParse(true);
+            Assert.Equal(3, StoredSaveData().prestige);
 
             Resolve<InitManager>().ResetProgress();
 
@@ -129,6 +146,10 @@ namespace Alritix.AOM.Tests
             Assert.All(GalleryCore.Girls, (g) => Assert.Equal(new[] { 0, 0, 1 }, new[] { g.Status, g.Exp, g.ReachedBreakLevel }));
             Assert.Equal(0, AOMStoreInventory.GetDiamondBalance() + AOMStoreInventory.GetRelicBalance());
             Assert.Equal(0, AOMStoreInventory.GetGoldBalance());
+            EventManager.PromotionalPackOfferTime(true, 35);
+            Assert.Equal("Bronze pack", Find<PromotionalOfferViewController>("PromotionalOfferView").packTitle.text);
+            Resolve<InitManager>().SaveLocalProgressToParse(true);
+            Assert.Equal(0, StoredSaveData().prestige);
         }
     }
 }
