@@ -41,10 +41,14 @@ namespace Alritix.AOM.Tests
             Assert.Equal(new[] { girlStatus, girlStatus * 10, girlStatus + 1 }, new[] { girl.Status, girl.Exp, girl.ReachedBreakLevel });
         }
 
+        private static ParseObject StoredGameData()
+        {
+            return ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).FirstAsync().Result;
+        }
+
         private static SaveData StoredSaveData()
         {
-            ParseObject gameData = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).FirstAsync().Result;
-            return JsonUtility.FromJson<SaveData>(gameData.Get<string>("data"));
+            return JsonUtility.FromJson<SaveData>(StoredGameData().Get<string>("data"));
         }
 
         [Fact]
@@ -65,8 +69,7 @@ namespace Alritix.AOM.Tests
             Assert.Null(GameObject.Find("PromotionalOfferView"));
             Assert.Equal(new[] { "save True", "load True" }, _syncs);
             IUserService users = Resolve<IUserService>();
-            ParseObject gameData = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).FirstAsync().Result;
-            Assert.Equal(gameData.UpdatedAt.ToString(), users.LastSaveDateTime);
+            Assert.Equal(StoredGameData().UpdatedAt.ToString(), users.LastSaveDateTime);
 
             // The current save goes back as it was loaded, whatever the local progress.
             SetLocalProgress("Other", 1, 0, 0, 0, false, 0);
