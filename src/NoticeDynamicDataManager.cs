@@ -3,6 +3,7 @@ using System.Collections;
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Alritix.AOM
 {
@@ -69,20 +70,7 @@ namespace Alritix.AOM
             pageFinish = 0;
             dynamicData = new NoticeDynamicData[pageNum];
 
-            int index = 0;
-            IList<Notice> orderedNotice = new List<Notice>();
-
-            for(int i = 0; i < pageNum; i++)
-            {
-                foreach(Notice notice in notices)
-                {
-                    if(notice.Order == index)
-                    {
-                        orderedNotice.Add(notice);
-                        index++;
-                    }
-                }
-            }
+            IList<Notice> orderedNotice = notices.OrderBy(notice => notice.Order).ToList();
 
             for(int i = 0; i < pageNum; i++)
             {

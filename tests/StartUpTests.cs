@@ -129,8 +129,8 @@ namespace Alritix.AOM.Tests
             Application.persistentDataPath = Path.Combine(source, "persistent");
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources/Sprites/table_ui_dropbox/table_ui_dropbox/Gold.png"), Path.Combine(source, "first.png"));
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources/Sprites/table_ui_dropbox/table_ui_dropbox/Gems.png"), Path.Combine(source, "second.png"));
-            new Notice() { Order = 1, ImageURL = "file://" + source + "/second.png", Text = "Second" }.SaveAsync().Wait();
-            new Notice() { Order = 0, ImageURL = "file://" + source + "/first.png", Text = "First", URL = "https://example.com/news" }.SaveAsync().Wait();
+            new Notice() { Order = 3, ImageURL = "file://" + source + "/second.png", Text = "Second" }.SaveAsync().Wait();
+            new Notice() { Order = 1, ImageURL = "file://" + source + "/first.png", Text = "First", URL = "https://example.com/news" }.SaveAsync().Wait();
             int loaded = 0;
             EventManager.OnParseDynamicDataLoaded += () => loaded++;
 
