@@ -891,7 +891,7 @@ namespace Alritix.AOM
         {
             if (data != null && ParseUser.CurrentUser != null)
             {
-                ParseQuery<ParseObject> query = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).OrderBy("updatedAt");
+                ParseQuery<ParseObject> query = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).OrderByDescending("updatedAt");
 
                 Task<ParseObject> task = query.FirstOrDefaultAsync();
 
@@ -971,7 +971,7 @@ namespace Alritix.AOM
         {
             if (ParseUser.CurrentUser != null)
             {
-                ParseQuery<ParseObject> query = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).OrderBy("updatedAt");
+                ParseQuery<ParseObject> query = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).OrderByDescending("updatedAt");
 
                 Task<ParseObject> task = query.FirstOrDefaultAsync();
 
@@ -1034,7 +1034,7 @@ namespace Alritix.AOM
         {
             if (ParseUser.CurrentUser != null)
             {
-                ParseQuery<ParseObject> query = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).OrderBy("updatedAt");
+                ParseQuery<ParseObject> query = ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).OrderByDescending("updatedAt");
 
                 Task<ParseObject> task = query.FirstOrDefaultAsync();
 

@@ -43,7 +43,7 @@ namespace Alritix.AOM.Tests
 
         private static ParseObject StoredGameData()
         {
-            return ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).FirstAsync().Result;
+            return ParseObject.GetQuery("GameData").WhereEqualTo("user", ParseUser.CurrentUser).OrderByDescending("updatedAt").FirstAsync().Result;
         }
 
         private static SaveData StoredSaveData()
@@ -56,6 +56,10 @@ namespace Alritix.AOM.Tests
         {
             StartGame();
             SignUp();
+            // A newer record, such as another device saved: the game keeps to the newest.
+            ParseObject newer = new ParseObject("GameData");
+            newer["user"] = ParseUser.CurrentUser;
+            newer.SaveAsync().Wait();
             _syncs.Clear();
             SetLocalProgress("Mia", 1.5e15, 300, 20, 600, true, 2);
             PlayerPrefs.SetInt("promotional_silverpack_PURCHASED", 1);
