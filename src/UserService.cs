@@ -170,6 +170,7 @@ namespace Alritix.AOM
                     }
                     else if (t.IsCompleted)
                     {
+                        this._currentUser = null;
                         callback.Invoke(null);
                     }
                 });
@@ -397,6 +398,7 @@ namespace Alritix.AOM
                         else if (tk.IsCompleted)
                         {
                             Debug.Log("Login with google success - Parse Username: " + ParseUser.CurrentUser.Username);
+                            this._currentUser = null;
                             this.FindUserSummary(delegate (UserSummary userSummaryData)
                             {
                                 callback.Invoke(null);

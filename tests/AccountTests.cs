@@ -57,6 +57,7 @@ namespace Alritix.AOM.Tests
 
             Assert.True(signedIn);
             Assert.Equal(user.ObjectId, ParseUser.CurrentUser.ObjectId);
+            Assert.Equal(user.ObjectId, Users.CurrentUser.UserId);
             Assert.Null(GameObject.Find("CloudSavingOverlay"));
         }
 
@@ -149,6 +150,7 @@ namespace Alritix.AOM.Tests
             Users.Logout((e) => loggedOut = e == null);
             Assert.True(loggedOut);
             Assert.Null(ParseUser.CurrentUser);
+            Assert.Null(Users.CurrentUser);
         }
 
         [Fact]
