@@ -304,6 +304,14 @@ namespace Alritix.AOM
                         }
                     });
                 }
+                else
+                {
+                    callback.Invoke(new ServiceException(ParseException.ErrorCode.OtherCause, "Link email fail - the user is linked to Google", null));
+                }
+            }
+            else
+            {
+                callback.Invoke(new ServiceException(ParseException.ErrorCode.OtherCause, "Link email fail - no user is logged in", null));
             }
         }
 
@@ -477,6 +485,7 @@ namespace Alritix.AOM
             if (ParseUser.CurrentUser != null && this.IsLinkedGoogle())
             {
                 ParseUser user = ParseUser.CurrentUser;
+                object googleUserId = user["googleUserId"];
                 user.Remove("googleUserId");
                 Task task = user.SaveAsync();
 
@@ -499,6 +508,8 @@ namespace Alritix.AOM
                                 Debug.LogException(ex);
                             }
                         }
+
+                        user["googleUserId"] = googleUserId;
                     }
                 });
             }
@@ -967,6 +978,10 @@ namespace Alritix.AOM
                     }
                 });
             }
+            else
+            {
+                callback.Invoke(new ServiceException(ParseException.ErrorCode.OtherCause, "Save game data fail - no data or no user is logged in", null));
+            }
         }
 
         public void LoadGameData(Action<ServiceException, SaveData> callback)
@@ -1029,6 +1044,10 @@ namespace Alritix.AOM
                         }
                     }
                 });
+            }
+            else
+            {
+                callback.Invoke(new ServiceException(ParseException.ErrorCode.OtherCause, "Load game data fail - no user is logged in", null), null);
             }
         }
 
