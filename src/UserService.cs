@@ -247,6 +247,7 @@ namespace Alritix.AOM
                             }
                             else if (tk.IsCompleted)
                             {
+                                this._currentUser = null;
                                 this.FindUserSummary(delegate (UserSummary userSummaryData)
                                 {
                                     callback.Invoke(null);
