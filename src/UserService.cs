@@ -74,8 +74,9 @@ namespace Alritix.AOM
         {
             get
             {
-                if(_currentUser == null)
+                if(_currentUser == null || ParseUser.CurrentUser == null || _currentUser.UserId != ParseUser.CurrentUser.ObjectId)
                 {
+                    _currentUser = null;
                     if(ParseUser.CurrentUser != null)
                     {
                         _currentUser = new ParseUserWrapper(ParseUser.CurrentUser);
@@ -170,7 +171,6 @@ namespace Alritix.AOM
                     }
                     else if (t.IsCompleted)
                     {
-                        this._currentUser = null;
                         callback.Invoke(null);
                     }
                 });
@@ -247,7 +247,6 @@ namespace Alritix.AOM
                             }
                             else if (tk.IsCompleted)
                             {
-                                this._currentUser = null;
                                 this.FindUserSummary(delegate (UserSummary userSummaryData)
                                 {
                                     callback.Invoke(null);
@@ -407,7 +406,6 @@ namespace Alritix.AOM
                         else if (tk.IsCompleted)
                         {
                             Debug.Log("Login with google success - Parse Username: " + ParseUser.CurrentUser.Username);
-                            this._currentUser = null;
                             this.FindUserSummary(delegate (UserSummary userSummaryData)
                             {
                                 callback.Invoke(null);
