@@ -94,13 +94,13 @@ namespace Alritix.AOM
 		{
 			string playingDuration = PlayerPrefs.GetString ("PP_STAT_PlayingDuration", string.Empty);
 
-			NewInstall = _socialManager.ParseUserTokenExpired ? true : (playingDuration == string.Empty ? true : (double.Parse(playingDuration) == 0 ? true : false));
+			NewInstall = _socialManager.ParseUserTokenExpired || playingDuration == string.Empty || double.Parse(playingDuration) == 0;
 
 			// 3 seconds to show opening
 			yield return new WaitForSeconds (3.0f);
 
 			// Load MenuView
-			GameObject mainMenuView = _uiViewLoader.LoadPageView("MainMenuView", null);
+			_uiViewLoader.LoadPageView("MainMenuView", null);
 		}
 
 		public void ResetProgress()
