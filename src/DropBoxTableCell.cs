@@ -29,7 +29,7 @@ namespace Alritix.AOM
         private string[] thumbnailIconName;
 
         [Inject]
-        public void ConstructorSafeAttribute(ArtifactCore artifactCore)
+        public void Construct(ArtifactCore artifactCore)
         {
             _artifactCore = artifactCore;
         }

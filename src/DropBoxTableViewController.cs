@@ -28,7 +28,7 @@ namespace Alritix.AOM
         public List<DropBoxTableCell> Cells { get; private set; }
 
         [Inject]
-        public void ConstructorSafeAttribute(UIViewLoader uiViewLoader, DiContainer container)
+        public void Construct(UIViewLoader uiViewLoader, DiContainer container)
         {
             _uiViewLoader = uiViewLoader;
             _container = container;

@@ -25,7 +25,7 @@ namespace Alritix.AOM
         }
 
         [Inject]
-		public void ConstructorSafeAttribute(UIViewLoader uiViewLoader,
+		public void Construct(UIViewLoader uiViewLoader,
 			ArtifactCore artifactCore,
 			IUserService userService)
 		{

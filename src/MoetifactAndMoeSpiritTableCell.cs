@@ -21,7 +21,7 @@ namespace Alritix.AOM
         public Image rareStarBorder;
 
         [Inject]
-        public void ConstructorSafeAttribute(UIViewLoader uiViewLoader)
+        public void Construct(UIViewLoader uiViewLoader)
         {
             _uiViewLoader = uiViewLoader;
         }

@@ -34,7 +34,7 @@ namespace Alritix.AOM
         public List<PromotionalPackTableCell> Cells { get; private set; }
 
         [Inject]
-        public void ConstructorSafeAttribute(DiContainer container, ArtifactCore artifactCore)
+        public void Construct(DiContainer container, ArtifactCore artifactCore)
         {
             _container = container;
             _artifactCore = artifactCore;

@@ -33,7 +33,7 @@ namespace Alritix.AOM
         public List<PvPTableCell> Cells { get; private set; }
 
         [Inject]
-        public void ConstructorSafeAttribute(IPvPChallengeService pvpChallengeService, IFriendService friendService, IUserService userService,
+        public void Construct(IPvPChallengeService pvpChallengeService, IFriendService friendService, IUserService userService,
             UIViewLoader uiViewLoader, DiContainer container)
         {
             _pvpChallengeService = pvpChallengeService;

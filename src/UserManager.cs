@@ -16,7 +16,7 @@ namespace Alritix.AOM
         public static UserManager Instance { get { return _instance; } }
 
         [Inject]
-        public void ConstructorSafeAttribute(IUserService userService)
+        public void Construct(IUserService userService)
         {
             _userService = userService;
         }
