@@ -241,12 +241,12 @@ namespace Alritix.AOM
 
             // Scores are padded to three digits for the three digit labels, for example 7 becomes
             // "007". A score of 1000 or more gives four chars and only the first three are shown.
-            char[] achar = latestScore_Friend.ToString("000").ToCharArray();
-            char[] bchar = latestScore_User.ToString("000").ToCharArray();
+            char[] friendScoreDigits = latestScore_Friend.ToString("000").ToCharArray();
+            char[] userScoreDigits = latestScore_User.ToString("000").ToCharArray();
             for (int i = 0; i < 3; i++)
             {
-                resultLabel_friend[i].text = achar[i].ToString();
-                resultLabel_me[i].text = bchar[i].ToString();
+                resultLabel_friend[i].text = friendScoreDigits[i].ToString();
+                resultLabel_me[i].text = userScoreDigits[i].ToString();
             }
 
             // Enum.Parse throws if a stored NPC status string is no longer a PvPStatus name.
@@ -314,10 +314,10 @@ namespace Alritix.AOM
                     return;
                 }
 
-                DateTime otherDate = DateTime.Parse(latestInvitedAt).AddHours(challengeExpireHours);
-                if (otherDate >= System.DateTime.UtcNow)
+                DateTime cooldownEnd = DateTime.Parse(latestInvitedAt).AddHours(challengeExpireHours);
+                if (cooldownEnd >= System.DateTime.UtcNow)
                 {
-                    remain_challengeExprie = otherDate - System.DateTime.UtcNow;
+                    remain_challengeExprie = cooldownEnd - System.DateTime.UtcNow;
                     circleTimebar.fillAmount = (float)(remain_challengeExprie.TotalSeconds / (60 * 60 * 4));
                 }
                 else
@@ -336,10 +336,10 @@ namespace Alritix.AOM
                     return;
                 }
 
-                DateTime otherDate = DateTime.Parse(latestChallengedAt).AddHours(nextChallengeHours);
-                if (otherDate >= System.DateTime.UtcNow)
+                DateTime cooldownEnd = DateTime.Parse(latestChallengedAt).AddHours(nextChallengeHours);
+                if (cooldownEnd >= System.DateTime.UtcNow)
                 {
-                    remain_nextChallenge = otherDate - System.DateTime.UtcNow;
+                    remain_nextChallenge = cooldownEnd - System.DateTime.UtcNow;
                     circleTimebar.fillAmount = (float)(remain_nextChallenge.TotalSeconds / (60 * 60 * 4));
                 }
                 else
