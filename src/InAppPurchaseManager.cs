@@ -77,12 +77,12 @@ namespace Alritix.AOM
                     bool isCurrencyPack = false;
                     if (pvi.ItemId.Contains("diamonds_") || pvi.ItemId.Contains("promotional_"))
                     {
-                        int[] diamonAmount = { 1200, 3100, 6500, 14000 };
+                        int[] diamondAmounts = { 1200, 3100, 6500, 14000 };
                         for (int i = 0; i < StoreInfo.CurrencyPacks.Count; i++)
                         {
                             if (StoreInfo.CurrencyPacks[i].ItemId == pvi.ItemId)
                             {
-                                if (StoreInfo.CurrencyPacks[i].CurrencyItemId == "CURRENCY_DIAMOND")
+                                if (StoreInfo.CurrencyPacks[i].CurrencyItemId == AOMAssets.DIAMOND_CURRENCY_ITEM_ID)
                                 {
                                     _userService.UpdateGemBalance(StoreInfo.CurrencyPacks[i].CurrencyAmount, (UserSummary userSummary) => {
                                         if (userSummary != null)
@@ -103,9 +103,9 @@ namespace Alritix.AOM
                                     });
                                     if (pvi.ItemId.Contains("diamonds_"))
                                     {
-                                        for (int iA = 0; iA < diamonAmount.Length;++iA)
+                                        for (int iA = 0; iA < diamondAmounts.Length;++iA)
                                         {
-                                            if (pvi.ItemId == "diamonds_"+diamonAmount[iA])
+                                            if (pvi.ItemId == "diamonds_"+diamondAmounts[iA])
                                             {
                                                 // Make this IAP has ad club effect
                                                 _artifactCore.BuySpecifyOne("AR030", 0);
