@@ -177,7 +177,7 @@ namespace Alritix.AOM
 
     string LastSaveDateTime { get; }
 
-    void HandleParseError(Alritix.AOM.ServiceException e);
+    void HandleParseError(ServiceException e);
 
     void SignUp(string googleId, string googleEmail, System.Action<ServiceException, IUser> callback);
 

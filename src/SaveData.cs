@@ -144,8 +144,7 @@ namespace Alritix.AOM
 					// Writing leaves the position at the end; without rewinding, Deserialize would
 					// read nothing and fail.
 					stream.Seek( 0, SeekOrigin.Begin );
-					SaveData save = (SaveData)bformatter.Deserialize( stream );
-					return save; 
+					return (SaveData)bformatter.Deserialize( stream );
 				}
 				catch ( Exception ex )
 				{

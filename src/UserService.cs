@@ -48,7 +48,7 @@ namespace Alritix.AOM
             }
             set
             {
-                PlayerPrefs.SetInt(this.PP_PARSE_SESSION_TOKEN_INVALID, (value == true) ? 1 : 0);
+                PlayerPrefs.SetInt(this.PP_PARSE_SESSION_TOKEN_INVALID, value ? 1 : 0);
             }
         }
 
@@ -968,7 +968,7 @@ namespace Alritix.AOM
 
                                 callback.Invoke(e);
                             }
-                            else if (t.IsCompleted)
+                            else if (t2.IsCompleted)
                             {
                                 PlayerPrefs.SetString(this.PP_PARSE_GAME_DATA_UPDATEDAT, gameData.UpdatedAt.ToString());
                                 callback.Invoke(null);
