@@ -289,7 +289,7 @@ namespace Alritix.AOM
 		{
 			Action onComplete = () => 
 			{
-				if(needCallback == true)
+				if(needCallback)
 				{
 					EventManager.SyncGameProgressCallback(true, true);
 				}
@@ -297,7 +297,7 @@ namespace Alritix.AOM
 			
 			Action onCanceled = () =>
 			{
-				if(needCallback == true)
+				if(needCallback)
 				{
 					EventManager.SyncGameProgressCallback(false, true);
 				}
@@ -310,7 +310,7 @@ namespace Alritix.AOM
 		{
 			Action onComplete = () => 
 			{
-				if(needCallback == true)
+				if(needCallback)
 				{
 					EventManager.SyncGameProgressCallback(true, true);
 				}
@@ -318,7 +318,7 @@ namespace Alritix.AOM
 			
 			Action onCanceled = () =>
 			{
-				if(needCallback == true)
+				if(needCallback)
 				{
 					EventManager.SyncGameProgressCallback(false, true);
 				}
